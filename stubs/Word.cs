@@ -58,7 +58,11 @@ namespace Microsoft.Office.Interop.Word
         public readonly List<Character> Chars = new List<Character>();
         public readonly List<Range> Ranges = new List<Range>();
 
-        public Story(Document doc) { Doc = doc; }
+        public Story(Document doc, string text)
+        {
+            Doc = doc;
+            Chars.AddRange(Character.Plain(text));
+        }
 
         public string Text => new string(Chars.Select(c => c.C).ToArray());
 
@@ -74,7 +78,7 @@ namespace Microsoft.Office.Interop.Word
             int k = Count('\u0002', 0, p);
             if (this == Doc.Main)
                 foreach (var c in text.Where(c => c.C == '\u0002'))
-                    Doc.Notes.Insert(k++, Doc.NewStory());
+                    Doc.Notes.Insert(k++, new Story(Doc, "\r"));
             Chars.InsertRange(p, text);
             foreach (var r in Ranges)
             {
@@ -187,8 +191,8 @@ namespace Microsoft.Office.Interop.Word
         {
             App = app;
             FullName = path;
-            Main = NewStory();
-            Separator = NewStory();
+            Main = new Story(this, "");
+            Separator = new Story(this, "");
             if (path != null)
                 Load(File.ReadAllLines(path));
             foreach (var story in Notes.Concat(new[] { Main, Separator }).Where(s => s.Length == 0))
@@ -219,8 +223,6 @@ namespace Microsoft.Office.Interop.Word
             if (App.ActiveDocument == this)
                 App.ActiveDocument = App.Docs.LastOrDefault();
         }
-
-        internal Story NewStory() => new Story(this);
 
         /// <summary>Tables are runs of paragraphs made of cells, one paragraph a row.</summary>
         internal List<Table> TableList()
@@ -278,7 +280,7 @@ namespace Microsoft.Office.Interop.Word
                         component.Code += line + "\n";
                     continue;
                 }
-                story = words[1] == "footnote" ? NewStory() : words[1] == "separator" ? Separator : null;
+                story = words[1] == "footnote" ? new Story(this, "") : words[1] == "separator" ? Separator : null;
                 if (words[1] == "footnote")
                     Notes.Add(story);
                 if (words[1] == "vba")
