@@ -15,8 +15,8 @@ namespace Microsoft.Office.Interop.Word
 {
     public enum WdAlertLevel { wdAlertsNone = 0 }
     public enum WdAutoFitBehavior { wdAutoFitFixed = 0 }
-    public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
-    public enum WdColor { wdColorAutomatic = -16777216, wdColorBlack = 0, wdColorRed = 255, wdColorLightGreen = 13434828 }
+    public enum WdCollapseDirection { wdCollapseEnd = 0 }
+    public enum WdColor { wdColorAutomatic = -16777216, wdColorBlack = 0, wdColorLightGreen = 13434828 }
     public enum WdDefaultTableBehavior { wdWord9TableBehavior = 1 }
     public enum WdFieldType { wdFieldEmpty = -1, wdFieldIndexEntry = 4, wdFieldIndex = 8 }
     public enum WdFindWrap { wdFindStop = 0 }
