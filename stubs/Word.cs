@@ -40,6 +40,9 @@ namespace Microsoft.Office.Interop.Word
     /// </summary>
     internal struct Character
     {
+        /// <summary>Word's marks besides the paragraph mark.</summary>
+        public const string Marks = "\a\f\u0002\u0013\u0014\u0015";
+
         public char C;
         public int Color;
         public bool Rtl;
@@ -182,7 +185,7 @@ namespace Microsoft.Office.Interop.Word
     /// </summary>
     public class Document : _Document
     {
-        private const string Marks = "\a\f\u0002\u0013\u0014\u0015", Names = "afn[|]";
+        private const string Names = "afn[|]";
         internal readonly Application App;
         internal readonly Story Main, Separator;
         internal readonly List<Story> Notes = new List<Story>();
@@ -307,7 +310,7 @@ namespace Microsoft.Office.Interop.Word
                 else if (token == "r")
                     rtl = true;
                 else if (token.Length == 1 && Names.Contains(token))
-                    chars.Add(new Character { C = Marks[Names.IndexOf(token)], Color = color });
+                    chars.Add(new Character { C = Character.Marks[Names.IndexOf(token)], Color = color });
                 else
                     color = token == "" ? (int)WdColor.wdColorAutomatic : int.Parse(token);
             }
@@ -344,7 +347,7 @@ namespace Microsoft.Office.Interop.Word
                 if (c.Color != color)
                     line.Append(c.Color == (int)WdColor.wdColorAutomatic ? "{}" : "{" + c.Color + "}");
                 color = c.Color;
-                int mark = Marks.IndexOf(c.C);
+                int mark = Character.Marks.IndexOf(c.C);
                 line.Append(mark < 0 ? c.C.ToString() : "{" + Names[mark] + "}");
             }
         }
@@ -485,8 +488,9 @@ namespace Microsoft.Office.Interop.Word
         {
             foreach (Paragraph paragraph in Paragraphs)
             {
-                int mark = paragraph.Range.end - 1;
-                Story.Chars[mark] = new Character { C = '\r', Color = Story.Chars[mark].Color, Rtl = true };
+                var mark = Story.Chars[paragraph.Range.end - 1];
+                mark.Rtl = true;
+                Story.Chars[paragraph.Range.end - 1] = mark;
             }
         }
     }
@@ -514,7 +518,11 @@ namespace Microsoft.Office.Interop.Word
                     color = value;
                 else
                     for (int i = range.start; i < range.end; i++)
-                        range.Story.Chars[i] = new Character { C = range.Story.Chars[i].C, Color = (int)value, Rtl = range.Story.Chars[i].Rtl };
+                    {
+                        var c = range.Story.Chars[i];
+                        c.Color = (int)value;
+                        range.Story.Chars[i] = c;
+                    }
             }
         }
     }
@@ -552,7 +560,7 @@ namespace Microsoft.Office.Interop.Word
             string text = FindText as string ?? Text;
             var chars = range.Story.Chars;
             int start = range.start, end;
-            Func<int, bool> inRun = i => i < chars.Count && chars[i].Color == (int)Font.Color && !"\r\a\f\u0002\u0013\u0014\u0015".Contains(chars[i].C);
+            Func<int, bool> inRun = i => i < chars.Count && chars[i].Color == (int)Font.Color && chars[i].C != '\r' && !Character.Marks.Contains(chars[i].C);
             if (text != "")
             {
                 start = range.Story.Text.IndexOf(text, start, StringComparison.Ordinal);
