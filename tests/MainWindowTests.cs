@@ -44,7 +44,7 @@ namespace FahrasApp.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(log));
             File.WriteAllText(log, "");
 
-            // Word is started by its CLSID, which Mono cannot activate.
+            // Word is started by its CLSID, and the COM stand-in has no Word.
             Assert.Contains("CopyFormsToNormalTemplate", Click("تثبيت"));
 
             Assert.False(File.Exists(log));
