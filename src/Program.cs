@@ -529,9 +529,11 @@ namespace FahrasApp
                 Microsoft.Office.Interop.Word.Fields Fields = GetDocFields(Doc);
 
                 // Removes index entries left by an earlier run, so repeated runs do not duplicate
-                // them.
-                foreach (Microsoft.Office.Interop.Word.Field Fld in Fields)
+                // them. It walks backwards, as a deletion moves the later fields down in the live
+                // collection.
+                for (int i = Fields.Count; i >= 1; i--)
                 {
+                    Microsoft.Office.Interop.Word.Field Fld = Fields[i];
                     if ((Fld.Type == WdFieldType.wdFieldIndexEntry) && Fld.Code.Text.Contains("XE ") && Fld.Code.Text.Contains("\\f"))
                         Fld.Delete();
                 }
@@ -590,8 +592,9 @@ namespace FahrasApp
 
                 // The entries are removed again once the INDEX field has been built, leaving only
                 // its current result. Updating that field later would find no entries.
-                foreach (Microsoft.Office.Interop.Word.Field Fld in Fields)
+                for (int i = Fields.Count; i >= 1; i--)
                 {
+                    Microsoft.Office.Interop.Word.Field Fld = Fields[i];
                     if ((Fld.Type == WdFieldType.wdFieldIndexEntry) && Fld.Code.Text.Contains("XE ") && Fld.Code.Text.Contains("\\f"))
                         Fld.Delete();
                 }

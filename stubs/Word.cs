@@ -625,7 +625,12 @@ namespace Microsoft.Office.Interop.Word
 
         public Field this[int Index] => List()[Index - 1];
 
-        public IEnumerator GetEnumerator() => List().GetEnumerator();
+        /// <summary>Walks the fields by position, as Word's live collection does.</summary>
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 1; i <= Count; i++)
+                yield return this[i];
+        }
 
         /// <summary>Puts a field with the code in place of the range; an INDEX field gets its result.</summary>
         public void Add(Range Range, object Type = null, object Text = null, object PreserveFormatting = null)

@@ -31,8 +31,8 @@ namespace FahrasApp.Tests
         [InlineData("Y", "\t")]
         public void LetterIndexListsEachEntryWithItsPages(string dots, string separator)
         {
-            // An entry left by an earlier run is removed before the text is indexed again.
-            var doc = Index("{[}XE \"قديم\" \\f \"B\"{]}{255}كتاب{} في الأولى و{255}قلم{}\n{f}ثم {255}كتاب{} في الثانية\n<<P>>\n", "B", dots);
+            // Entries left by an earlier run are removed before the text is indexed again.
+            var doc = Index("{[}XE \"قديم\" \\f \"B\"{]}{[}XE \"قديم\" \\f \"B\"{]}{255}كتاب{} في الأولى و{255}قلم{}\n{f}ثم {255}كتاب{} في الثانية\n<<P>>\n", "B", dots);
 
             Assert.Contains("\u0014قلم" + separator + "1\rكتاب" + separator + "1, 2\r\u0015", doc.Content.Text);
             Assert.DoesNotContain("<<P>>", doc.Content.Text);
