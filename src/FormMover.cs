@@ -75,7 +75,6 @@ namespace FahrasApp
 
                 ((_Document)normalDoc).Close();
                 ((_Document)docmDoc).Close();
-                ((_Application)wordApp).Quit();
             }
             catch (Exception e)
             {
@@ -85,7 +84,9 @@ namespace FahrasApp
             {
                 if (wordApp != null)
                 {
-                    // Runs on success and failure alike to release the COM wrapper for Word.
+                    // Runs on success, early return and failure alike, so the Word started here
+                    // is quit and its COM wrapper released.
+                    ((_Application)wordApp).Quit();
                     Marshal.ReleaseComObject(wordApp);
                 }
             }
