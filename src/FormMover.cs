@@ -174,8 +174,9 @@ namespace FahrasApp
         }
 
         /// <summary>
-        /// Retries once a second with no limit. Word refuses VBProject access until access to the
-        /// VBA project object model is enabled, so this returns only after Word allows it.
+        /// Retries once a second while Word is busy. Word refuses VBProject access while access to
+        /// the VBA project object model is not trusted: that refusal goes to the caller, which
+        /// shows it.
         /// </summary>
         private static dynamic GetVBProject(Document docmDoc)
         {
@@ -189,6 +190,9 @@ namespace FahrasApp
                 catch (Exception e)
                 {
                     Helper.log(e.ToString());
+                    // Word's error 6068: programmatic access to the VBA project is not trusted.
+                    if (e is COMException && ((COMException)e).ErrorCode == unchecked((int)0x800A17B4))
+                        throw;
                     Thread.Sleep(1000);
                     continue;
                 }
