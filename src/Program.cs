@@ -118,7 +118,7 @@ namespace FahrasApp
                 txt = txt.Replace("/", " ");
                 txt = txt.Replace("\\", " ");
                 txt = txt.Replace("=", " ");
-                txt = txt.Replace(");", " ");
+                txt = txt.Replace(")", " ");
                 txt = txt.Replace("(", " ");
                 txt = txt.Replace("]", " ");
                 txt = txt.Replace("[", " ");
