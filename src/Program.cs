@@ -919,10 +919,10 @@ namespace FahrasApp
                 else
                     wordApp.ActiveWindow.View.SplitSpecial = WdSpecialPane.wdPaneFootnotes;
 
-                Selection sel = GetSelection(wordApp);
                 // Opening the separator pane and applying RTL to its whole story also sets the
                 // direction of the footnote separator line.
                 wordApp.ActiveWindow.View.SplitSpecial = WdSpecialPane.wdPaneFootnoteSeparator;
+                Selection sel = GetSelection(wordApp);
                 sel.WholeStory();
                 sel.RtlPara();
                 wordApp.ActiveWindow.ActivePane.Close();
