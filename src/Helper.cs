@@ -332,7 +332,7 @@ namespace FahrasApp
 
         /// <summary>
         /// Returns an open reader over the local copy, or null on any failure, including when no
-        /// provider could open the database.
+        /// provider could open the database. Closing the reader closes its connection.
         /// </summary>
         public static OleDbDataReader GetReader(string SQL)
         {
@@ -346,10 +346,11 @@ namespace FahrasApp
                 connection.Open();
 
                 OleDbCommand command = new OleDbCommand(SQL, connection);
-                dataReader = command.ExecuteReader();
+                dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ee)
             {
+                connection.Dispose();
                 return null;
             }
             return dataReader;

@@ -32,7 +32,7 @@ namespace System.Data.OleDb
 
         public int ExecuteNonQuery() => command.ExecuteNonQuery();
 
-        public OleDbDataReader ExecuteReader() => new OleDbDataReader(command.ExecuteReader());
+        public OleDbDataReader ExecuteReader(CommandBehavior behavior) => new OleDbDataReader(command.ExecuteReader(behavior));
     }
 
     public class OleDbDataReader
