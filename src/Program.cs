@@ -525,7 +525,7 @@ namespace FahrasApp
                     return;
                 }
 
-                Range HisSearchRange = GetDocContent(Doc);
+                Range SearchRange = GetDocContent(Doc);
                 Microsoft.Office.Interop.Word.Fields Fields = GetDocFields(Doc);
 
                 // Removes index entries left by an earlier run, so repeated runs do not duplicate
@@ -538,7 +538,7 @@ namespace FahrasApp
                         Fld.Delete();
                 }
 
-                Find findObject = HisSearchRange.Find;
+                Find findObject = SearchRange.Find;
 
                 // ColorNum is parsed as a 32-bit ARGB value and ToArgb returns it unchanged, so
                 // the number reaches Word as given. For example, "255" stays 255, which is
@@ -562,10 +562,10 @@ namespace FahrasApp
                     Missing.Value, Missing.Value, Missing.Value))
                 {
                     Selection selection = GetSelection(wordApp);
-                    HisSearchRange.Select();
+                    SearchRange.Select();
                     // Quotes are stripped here, which keeps the entry text from closing the XE
                     // field's quoted argument early.
-                    string sMatchedText = RemoveSpecialChar(HisSearchRange.Text);
+                    string sMatchedText = RemoveSpecialChar(SearchRange.Text);
                     // Collapses the selection to the start of the match, so the XE field goes in
                     // before the entry text.
                     selection.MoveLeft(Missing.Value, Missing.Value, Missing.Value);
@@ -575,7 +575,7 @@ namespace FahrasApp
                         " \\f " + Char.ConvertFromUtf32(34) + Letter + Char.ConvertFromUtf32(34);
                     selection.Fields.Add(selection.Range, WdFieldType.wdFieldEmpty, XE, false);
                     // Continues the search after the current match.
-                    HisSearchRange.Collapse(WdCollapseDirection.wdCollapseEnd);
+                    SearchRange.Collapse(WdCollapseDirection.wdCollapseEnd);
                 }
 
                 GoToPlaceHolder(wordApp, Doc, PlaceHolder);
@@ -694,22 +694,22 @@ namespace FahrasApp
                 Selection selection = GetSelection(wordApp);
                 selection.HomeKey(WdUnits.wdStory);
 
-                Range HisSearchRange = GetDocContent(Doc);
+                Range SearchRange = GetDocContent(Doc);
 
-                HisSearchRange.Find.ClearFormatting();
-                HisSearchRange.Find.Font.Color = (WdColor)rgbInt;
-                HisSearchRange.Find.Text = "";
+                SearchRange.Find.ClearFormatting();
+                SearchRange.Find.Font.Color = (WdColor)rgbInt;
+                SearchRange.Find.Text = "";
 
-                HisSearchRange.Find.Replacement.Text = "";
-                HisSearchRange.Find.Forward = true;
-                HisSearchRange.Find.Wrap = WdFindWrap.wdFindStop;
-                HisSearchRange.Find.Format = true;
+                SearchRange.Find.Replacement.Text = "";
+                SearchRange.Find.Forward = true;
+                SearchRange.Find.Wrap = WdFindWrap.wdFindStop;
+                SearchRange.Find.Format = true;
 
-                while (HisSearchRange.Find.Execute(Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
+                while (SearchRange.Find.Execute(Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
                     Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
                     Missing.Value, Missing.Value, Missing.Value))
                 {
-                    HisSearchRange.Select();
+                    SearchRange.Select();
                     selection = GetSelection(wordApp);
                     string sMatchedText = selection.Text;
 
@@ -746,7 +746,7 @@ namespace FahrasApp
                         if (int.TryParse(Aya1, out aya1Num) && int.TryParse(Aya2, out aya2Num))
                             Helper.ExecSQL("insert into tmp(sura, aya1, aya2, pag) values ('" + Sura.Replace("'", "''") + "', " + aya1Num.ToString() + ", " + aya2Num.ToString() + ", " + tmpPageNum.ToString() + ")");
                     }
-                    HisSearchRange.Collapse(WdCollapseDirection.wdCollapseEnd);
+                    SearchRange.Collapse(WdCollapseDirection.wdCollapseEnd);
                 }
 
                 GoToPlaceHolder(wordApp, Doc, PlaceHolder);
