@@ -581,13 +581,13 @@ namespace FahrasApp
                 GoToPlaceHolder(wordApp, Doc, PlaceHolder);
                 wordApp.Selection.Delete(Missing.Value, Missing.Value);
 
-                String q = "þ : ";
+                String Separator = "þ : ";
                 // With Dots "Y" the separator is a tab. Otherwise the literal string above is
                 // used.
                 if (Dots.Equals("Y"))
-                    q = Char.ConvertFromUtf32(9);
+                    Separator = Char.ConvertFromUtf32(9);
 
-                AddTableToDoc(wordApp, Letter, q);
+                AddTableToDoc(wordApp, Letter, Separator);
                 SelectLastAddedField(wordApp, Doc);
 
                 // The entries are removed again once the INDEX field has been built, leaving only
@@ -778,7 +778,7 @@ namespace FahrasApp
                 String PrevSuraText = "";
                 String PrevAyaText = "";
                 String Cumulative = "";
-                String Coma = "";
+                String Comma = "";
                 var dr = Helper.GetReader("SELECT * FROM B_Sorted");
 
                 while (dr.Read())
@@ -792,7 +792,7 @@ namespace FahrasApp
                     // rows, the first with pages "10، 42".
                     if ((PrevSuraId == CurrSuraId) && (PrevAyaId == CurrAyaId))
                     {
-                        Cumulative = Cumulative + Coma + dr["Pag"].ToString();
+                        Cumulative = Cumulative + Comma + dr["Pag"].ToString();
                         continue;
                     }
                     else
@@ -807,7 +807,7 @@ namespace FahrasApp
                         PrevSuraText = dr["SuraName"].ToString();
                         PrevAyaText = dr["AyaText"].ToString();
                         Cumulative = dr["Pag"].ToString();
-                        Coma = "، ";
+                        Comma = "، ";
                     }
                 }
 
@@ -864,8 +864,8 @@ namespace FahrasApp
                     if (System.IO.Directory.Exists(@"C:\STOP"))
                     {
                         MessageBox.Show(@"توقف البرنامج لوجود الفولدر  C:\STOP");
-                        int cc = System.IO.Directory.GetFiles("C:\\Stop").Length;
-                        if (cc == 0)
+                        int fileCount = System.IO.Directory.GetFiles("C:\\Stop").Length;
+                        if (fileCount == 0)
                             System.IO.Directory.Delete("C:\\STOP");
                         return;
                     }
