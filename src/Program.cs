@@ -540,12 +540,8 @@ namespace FahrasApp
 
                 Find findObject = SearchRange.Find;
 
-                // ColorNum is parsed as a 32-bit ARGB value and ToArgb returns it unchanged, so
-                // the number reaches Word as given. For example, "255" stays 255, which is
-                // wdColorRed.
-                var c = System.Drawing.Color.FromArgb(int.Parse(ColorNum));
-
-                Int32 rgbInt = c.ToArgb();
+                // ColorNum reaches Word as given. For example, "255" is wdColorRed.
+                Int32 rgbInt = int.Parse(ColorNum);
 
                 findObject.ClearFormatting();
                 findObject.Font.Color = (WdColor)rgbInt;
@@ -633,8 +629,7 @@ namespace FahrasApp
                 var selection = GetSelection(wordApp);
                 selection.HomeKey(WdUnits.wdStory, WdMovementType.wdMove);
 
-                var color = System.Drawing.Color.FromArgb(int.Parse(ColorNum));
-                Int32 rgbInt = color.ToArgb();
+                Int32 rgbInt = int.Parse(ColorNum);
 
                 var newDoc = wordApp.Documents.Add();
                 var tables = GetDocTables(sourceDoc);
@@ -688,8 +683,7 @@ namespace FahrasApp
                 Helper.ExecSQL("drop table tmp");
                 Helper.ExecSQL("create table tmp(sura text(30), aya1 int, aya2 int, pag int)");
 
-                var color = System.Drawing.Color.FromArgb(int.Parse(ColorNum));
-                Int32 rgbInt = color.ToArgb();
+                Int32 rgbInt = int.Parse(ColorNum);
 
                 Selection selection = GetSelection(wordApp);
                 selection.HomeKey(WdUnits.wdStory);
