@@ -131,26 +131,16 @@ namespace FahrasApp
                     txt = txt.Replace("  ", " ");
                 txt = txt.Trim();
 
-                string s1 = char.ConvertFromUtf32(248);
-                string s2 = char.ConvertFromUtf32(246);
-                string s3 = char.ConvertFromUtf32(243);
-                string s4 = char.ConvertFromUtf32(245);
-                string s5 = char.ConvertFromUtf32(240);
-                string s6 = char.ConvertFromUtf32(242);
-                string s7 = char.ConvertFromUtf32(241);
-                string s8 = char.ConvertFromUtf32(250);
-                string s9 = char.ConvertFromUtf32(220);
-
                 // These code points are deleted outright rather than turned into spaces.
-                txt = txt.Replace(s1, "");
-                txt = txt.Replace(s2, "");
-                txt = txt.Replace(s3, "");
-                txt = txt.Replace(s4, "");
-                txt = txt.Replace(s5, "");
-                txt = txt.Replace(s6, "");
-                txt = txt.Replace(s7, "");
-                txt = txt.Replace(s8, "");
-                txt = txt.Replace(s9, "");
+                txt = txt.Replace(char.ConvertFromUtf32(248), "");
+                txt = txt.Replace(char.ConvertFromUtf32(246), "");
+                txt = txt.Replace(char.ConvertFromUtf32(243), "");
+                txt = txt.Replace(char.ConvertFromUtf32(245), "");
+                txt = txt.Replace(char.ConvertFromUtf32(240), "");
+                txt = txt.Replace(char.ConvertFromUtf32(242), "");
+                txt = txt.Replace(char.ConvertFromUtf32(241), "");
+                txt = txt.Replace(char.ConvertFromUtf32(250), "");
+                txt = txt.Replace(char.ConvertFromUtf32(220), "");
 
                 txt = txt.Replace("أ", "ا");
                 txt = txt.Replace("إ", "ا");
