@@ -20,9 +20,8 @@ namespace FahrasApp
             try
             {
                 Type t = Type.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046"));
-                Microsoft.Office.Interop.Word.Application id = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(t);
-                id.Visible = true;
-                wordApp = id;
+                wordApp = (Application)Activator.CreateInstance(t);
+                wordApp.Visible = true;
 
                 // Keeps Word from raising dialogs that would stall opening, saving or closing.
                 wordApp.DisplayAlerts = WdAlertLevel.wdAlertsNone;

@@ -321,7 +321,7 @@ namespace FahrasApp
                     connection.Open();
 
                     OleDbCommand command = new OleDbCommand(SQL, connection);
-                    int rowsAffected = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
                 catch (Exception ee)
                 {

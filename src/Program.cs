@@ -862,7 +862,7 @@ namespace FahrasApp
 
                     // Leaves the selection at the old reference and the footnote text on the
                     // clipboard, which the paste below puts back.
-                    Footnote fs = Del1FootNote(Doc, i);
+                    Del1FootNote(Doc, i);
 
                     Selection selection = GetSelection(wordApp);
                     // Extend is true, so this selects the word before the insertion point instead
