@@ -26,7 +26,7 @@ namespace FahrasApp
                 // Keeps Word from raising dialogs that would stall opening, saving or closing.
                 wordApp.DisplayAlerts = WdAlertLevel.wdAlertsNone;
 
-                // otworz szablon z makrami
+                // Open the macro-enabled document whose forms are copied
                 Document docmDoc = wordApp.Documents.Open(docmFilePath, ReadOnly: false);
                 wordApp.ActiveWindow.View.Type = WdViewType.wdPrintView;
 
@@ -39,7 +39,7 @@ namespace FahrasApp
                 }
 
                 Helper.log("FormMover.CopyFormsToNormalTemplate:Open the Normal.dotm template");
-                // otworz szablon, do którego bedziemy przenosic formularze
+                // Open the template the forms are copied into
                 Document normalDoc = wordApp.Documents.Open(normalTemplatePath);
 
                 dynamic docmVbe = GetVBProject(docmDoc);
