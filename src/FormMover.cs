@@ -190,7 +190,7 @@ namespace FahrasApp
                 {
                     Helper.log(e.ToString());
                     // Word's error 6068: programmatic access to the VBA project is not trusted.
-                    if (e is COMException && ((COMException)e).ErrorCode == unchecked((int)0x800A17B4))
+                    if (e is COMException com && com.ErrorCode == unchecked((int)0x800A17B4))
                         throw;
                     Thread.Sleep(1000);
                     continue;
